@@ -1,0 +1,8 @@
+namespace EngineeringSoftwareCommon.Feedback.Core
+{
+    internal enum EMailType
+    {
+        PlainText,
+        HTML
+    }
+}

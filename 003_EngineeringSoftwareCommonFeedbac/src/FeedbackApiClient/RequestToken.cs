@@ -1,0 +1,13 @@
+namespace EngineeringSoftwareCommon.Feedback.FeedbackApiClient
+{
+    public class RequestToken
+    {
+        public RequestToken()
+        {
+        }
+
+        public string Scope { get; set; }
+        public string Address { get; set; }
+        public string ClientId { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Installer.Client.StartMenu.Styles
+{
+    public class CustomStyles
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace EngineeringSoftwareCommon.WpfStyles.Controls
+{
+    public class ComboBox
+    {
+        public ComboBox()
+        {
+
+        }
+    }
+}

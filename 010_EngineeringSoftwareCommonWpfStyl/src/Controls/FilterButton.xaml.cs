@@ -1,0 +1,57 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace EngineeringSoftwareCommon.WpfStyles.Controls
+{
+    public partial class FilterButton : UserControl
+    {
+
+        private static readonly DependencyProperty _filterCommandProperty = DependencyProperty.Register(nameof(FilterCommand), typeof(ICommand), typeof(FilterButton));
+        private static readonly DependencyProperty _filterCommandParameterProperty = DependencyProperty.Register(nameof(FilterCommandParameter), typeof(object), typeof(FilterButton));
+        private static readonly DependencyProperty _filterProperty = DependencyProperty.Register(nameof(Filter), typeof(string), typeof(FilterButton));
+        private static readonly DependencyProperty _contentProperty = DependencyProperty.Register(nameof(Label), typeof(string), typeof(FilterButton));
+
+        public FilterButton()
+        {
+            InitializeComponent();
+        }
+
+        public string Label
+        {
+            get => (string)GetValue(_contentProperty);
+            set
+            {
+                SetValue(_contentProperty, value);
+
+            }
+        }
+
+        public string FilterCommandParameter
+        {
+            get => (string)GetValue(_filterCommandProperty);
+            set
+            {
+                SetValue(_filterCommandProperty, value);
+            }
+        }
+
+        public string FilterCommand
+        {
+            get => (string)GetValue(_filterCommandParameterProperty);
+            set
+            {
+                SetValue(_filterCommandParameterProperty, value);
+            }
+        }
+
+        public bool Filter
+        {
+            get => (bool)GetValue(_filterProperty);
+            set
+            {
+                SetValue(_filterProperty, value);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EngineeringSoftwareCommon.WpfStyles.Controls
+{
+    public class Scrollbar
+    {
+        public Scrollbar() { }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Installer.Core.DTO
+{
+    public enum InstallableVersionInfoType
+    {
+        Full,
+        Delta
+    }
+}
