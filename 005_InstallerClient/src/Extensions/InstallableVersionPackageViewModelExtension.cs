@@ -72,7 +72,7 @@ namespace Installer.Client.Extensions
             model.InstallInfo = message;
             model.InstallInfoFontWeight = "Bold";
             model.StatusImageSource = (ImageSource)model.StaticImages[StatusImagePaths.Alert];
-            model.InstallationStatus = InstallationStatus.Failure;
+            model.InstallationStatus = InstallationStatus.SetupInterrupted;
             model.ShowProgress = false;
         }
 
@@ -125,7 +125,7 @@ namespace Installer.Client.Extensions
             model.ShowPackageDescription = false;
             model.UninstallActive = true;
             model.InstallActive = true;
-            model.InstallationStatus = InstallationStatus.Failure;
+            model.InstallationStatus = InstallationStatus.SetupInterrupted;
         }
 
         /// <summary>

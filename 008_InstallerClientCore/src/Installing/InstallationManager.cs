@@ -135,7 +135,7 @@ public class InstallationManager
 
             _installationDbContext.InstallationInfo.Add(new InstallationInfo
             {
-                InstallationState = string.IsNullOrEmpty(info.InstallationState) ? InstallationState.Success : InstallationState.Error,
+                InstallationState = string.IsNullOrEmpty(info.InstallationState) ? InstallationState.Success : InstallationState.InstallationError,
                 InstallDir = info.InstallDir,
                 LastUpdateDate = info.LastUpdateDate.ToUniversalTime()
             });
@@ -427,7 +427,7 @@ public class InstallationManager
     public async Task<InstallationStatus> GetInstallationStatusAsync(long packageId)
     {
         var package = await GetInstalledPackageAsync(packageId);
-        return package == null ? InstallationStatus.Uninstalled : package.HasSucceded ? InstallationStatus.Installed : InstallationStatus.NotInstalled;
+        return package == null ? InstallationStatus.NotInstalled : package.HasSucceded ? InstallationStatus.Installed : InstallationStatus.SetupInterrupted;
     }
 
     public async Task<IEnumerable<InstallableVersionInfo>> GetUpdatesAsync(long packageId, IEnumerable<InstallableVersionInfo> installableVersions)

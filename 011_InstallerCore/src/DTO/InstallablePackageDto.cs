@@ -28,7 +28,12 @@ namespace Installer.Core.DTO
         Package = 0,
         Subpackage = 1,
         Reference = 2,
-        Section = 3,
-        ParentPackage = 4
+        Category = 3,
+        ParentPackage = 4,
+        Module = 5,
+        Executable = 6,
+        Script = 7,
+        Software = 8,
+        SetupFile = 9
     }
 }

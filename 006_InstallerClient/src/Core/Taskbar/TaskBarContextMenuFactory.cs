@@ -63,14 +63,14 @@ public class TaskBarContextMenuFactory
         var items = new List<Control>();
 
         foreach (var package in allInstallableVersionPackages
-                     .Where(x => !x.HasParent && (x.InstallationStatus == Installing.Data.InstallationStatus.Installed || x.InstallationStatus == Installing.Data.InstallationStatus.RequiresUpdate)))
+                     .Where(x => !x.HasParent && (x.InstallationStatus == Installing.Data.InstallationStatus.Installed || x.InstallationStatus == Installing.Data.InstallationStatus.UpdateAvailable)))
         {
             var newMenuitem = await CreateMenuItemFromPackageAsync(package.PackageInfo, installationPath);
 
             if (newMenuitem != null)
             {
                 await AddMenuItemsForChildrenAsync(newMenuitem.Items,
-                    package.Children?.Where(x => x.InstallationStatus == Installing.Data.InstallationStatus.Installed || x.InstallationStatus == Installing.Data.InstallationStatus.RequiresUpdate)
+                    package.Children?.Where(x => x.InstallationStatus == Installing.Data.InstallationStatus.Installed || x.InstallationStatus == Installing.Data.InstallationStatus.UpdateAvailable)
                         .Select(x => x.PackageInfo), installationPath);
 
                 items.Add(newMenuitem);

@@ -6,7 +6,7 @@ namespace Installer.Client.Core.ApplicationStorage.PersistentModels;
 public enum UserType
 {
     [Display(Description = "")]
-    Anonymos = 0,
+    Normal = 0,
     [Display(Description = nameof(Resources.type_user_private), ResourceType = typeof(Resources))]
     Private = 1,
     [Display(Description = nameof(Resources.type_user_school), ResourceType = typeof(Resources))]

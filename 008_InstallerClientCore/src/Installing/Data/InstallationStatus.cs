@@ -6,7 +6,7 @@ namespace Installer.Client.Core.Installing.Data;
 public enum InstallationStatus
 {
     [Display(Description = nameof(Resources.info_installation_status_interrupted), ResourceType = typeof(Resources))]
-    Interrupted,
+    SetupInterrupted,
 
     [Display(Description = nameof(Resources.info_installation_status_new_update), ResourceType = typeof(Resources))]
     UpdateAvailable,
@@ -18,5 +18,7 @@ public enum InstallationStatus
     NotInstalled,
 
     [Display(Description = nameof(Resources.info_installation_status_browseable), ResourceType = typeof(Resources))]
-    Browseable
+    Browseable,
+
+    NotInstallable
 }
