@@ -1,4 +1,4 @@
-using Installer.Client.Resources.Core.Extensions;
+using Installer.Client.Core.Extensions;
 using System.Diagnostics;
 using System.IO;
 

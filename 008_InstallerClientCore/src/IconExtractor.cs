@@ -24,13 +24,13 @@ public static class IconExtractor
         var shFileInfo = new EngineeringSoftwareCommon.WpfStyles.Shell32Invokes.ShFileInfo(true);
         var size = Marshal.SizeOf(shFileInfo);
 
-        EngineeringSoftwareCommon.WpfStyles.Shell32Invokes.Shgfi flags = EngineeringSoftwareCommon.WpfStyles.Shell32Invokes.Shgfi.Shgfi_Icon | (isSmall ? EngineeringSoftwareCommon.WpfStyles.Shell32Invokes.Shgfi.Shgfi_Smallicon : EngineeringSoftwareCommon.WpfStyles.Shell32Invokes.Shgfi.Shgfi_Largeicon);
+        EngineeringSoftwareCommon.WpfStyles.Shell32Invokes.Shgfi flags = EngineeringSoftwareCommon.WpfStyles.Shell32Invokes.Shgfi.Icon | (isSmall ? EngineeringSoftwareCommon.WpfStyles.Shell32Invokes.Shgfi.SmallIcon : EngineeringSoftwareCommon.WpfStyles.Shell32Invokes.Shgfi.LargeIcon);
         if (isOpen)
         {
-            flags |= EngineeringSoftwareCommon.WpfStyles.Shell32Invokes.Shgfi.Shgfi_Openicon;
+            flags |= EngineeringSoftwareCommon.WpfStyles.Shell32Invokes.Shgfi.OpenIcon;
         }
 
-        NativeMethods.SHGetFileInfo(path, 0, ref shFileInfo, (uint)size, flags);
+        NativeMethods.SHGetFileInfo(path, 0, out shFileInfo, (uint)size, flags);
 
         return Icon.FromHandle(shFileInfo.HIcon);
     }

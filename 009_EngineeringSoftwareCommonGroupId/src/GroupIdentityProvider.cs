@@ -121,7 +121,6 @@ public class GroupIdentityProvider : IDisposable, IAccessTokenProvider
         loginRequest.BackChannelExtraParameters = new Parameters(new Dictionary<string, string>
         {
             { "post_signup_redirect_uri", Client.Options.RedirectUri },
-            { "redirect_uri", Client.Options.RedirectUri },
         });
 
         loginRequest.BrowserDisplayMode = DisplayMode.Hidden;

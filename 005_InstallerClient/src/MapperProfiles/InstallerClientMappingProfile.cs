@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Claims;
 using AutoMapper;
 using EngineeringSoftwareCommon.Wpf.Identity;
+using Installer.Client.Core.Installing.Data.Models.Entities;
 using Installer.Client.ViewModel.News;
 using Installer.Core.DTO;
 
@@ -28,6 +29,10 @@ namespace Installer.Client.MapperProfiles
 				.ForMember(d => d.DateTime, s => s.MapFrom(x => x.Date.ToString(CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern)))
 				.ForMember(d => d.Hyperlink, s => s.MapFrom(x => x.Link))
 				.ReverseMap();
+
+			CreateMap<InstallableVersionPackageInfo, PackageInfo>();
+			CreateMap<InstallableExecutablePathGroupDto, InstallableExecutablePathGroup>();
+			CreateMap<InstallableExecutablePathDto, InstallableExecutablePath>();
 		}
 	}
 }

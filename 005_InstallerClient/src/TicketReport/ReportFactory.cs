@@ -63,6 +63,7 @@ namespace Installer.Client.TicketReport
             // The copy goes into the report subfolder, so the zip built next holds a snapshot of
             // the data folder's files.
             CopyFiles(reportTempPath, _programDataFolder, "*");
+            Directory.CreateDirectory(Path.GetDirectoryName(zipFilePath));
             ZipFile.CreateFromDirectory(reportTempPath, zipFilePath);
 
             // Read after zipping, so the package list shows the state at the moment of sending.

@@ -164,8 +164,8 @@ public class InstallableDownloadManager
                     new HttpClient(),
                     await GetVersionSasAsync(version.VersionIndex, cancellationToken),
                     destinationpath,
-                    fileLength: version.FileLength,
-                    proceedAtBytes: proceedAtBytes,
+                    contentLength: version.FileLength,
+                    continueAtBytes: proceedAtBytes,
                     maximumBytesPerSecond: _maximumBytesPerSecond,
                     reportInterval: _reportInterval)
         {

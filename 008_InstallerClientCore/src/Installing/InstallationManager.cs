@@ -438,7 +438,7 @@ public class InstallationManager
         {
             return installableVersions
                 ?.Where((x) => !package.InstalledInstallables.Any((c) => c.Id == x.Id)
-                                || installedInstallables.Where((c) => x.Id == x.Id && x.VersionIndex > c.InstalledInstallableVersion) != null);
+                                || installedInstallables.Any((c) => c.Id == x.Id && x.VersionIndex > c.InstalledInstallableVersion));
         }
 
         return installableVersions;

@@ -1,6 +1,6 @@
 using System.Net;
 
-namespace Installer.Client.Resources.Core.Extensions;
+namespace Installer.Client.Core.Extensions;
 
 public static class StringExtension
 {
