@@ -121,12 +121,12 @@ public partial class App : Application, IDisposable
                         if (File.Exists(_windowHandleFile)){
                             var winHandleVal = File.ReadAllText(_windowHandleFile);
                             if (int.TryParse(winHandleVal, out var winHandleAsInt)){
-                                NativeMethods.SendMessage(winHandleAsInt, (uint)RefTextmessage, IntPtr.Zero, IntPtr.Zero);
+                                EngineeringSoftwareCommon.WpfStyles.Window.WindowHandle.NativeMethods.SendMessage(winHandleAsInt, (uint)RefTextmessage, IntPtr.Zero, IntPtr.Zero);
                             }
                         }
                     }
                     else{
-                        NativeMethods.SendMessage(process.MainWindowHandle, (uint)RefTextmessage, IntPtr.Zero, IntPtr.Zero);
+                        EngineeringSoftwareCommon.WpfStyles.Window.WindowHandle.NativeMethods.SendMessage(process.MainWindowHandle, (uint)RefTextmessage, IntPtr.Zero, IntPtr.Zero);
                     }
                 }
 
@@ -221,6 +221,8 @@ public partial class App : Application, IDisposable
             .Permit(InstallerTriggers.SelectInstallDir, InstallerStates.SelectingInstallDir)
             .Permit(InstallerTriggers.SelectSubPackage, InstallerStates.SelectingSubPackage)
             .Permit(InstallerTriggers.EditPrivacy, InstallerStates.EditingPrivacy)
+            .Permit(InstallerTriggers.UpdatingApp, InstallerStates.UpdatingApplication)
+            .Permit(InstallerTriggers.ForceClose, InstallerStates.ForceClosing)
             .Ignore(InstallerTriggers.Install)
             .Ignore(InstallerTriggers.Uninstall);
 

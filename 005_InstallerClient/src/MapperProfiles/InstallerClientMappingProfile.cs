@@ -18,7 +18,7 @@ namespace Installer.Client.MapperProfiles
 				.ForMember(d => d.Email, op => op.MapFrom(x => x.SingleOrDefault(c => c.Type == "email")!.Value))
 				.ForMember(d => d.Name, op => op.MapFrom(x => x.SingleOrDefault(c => c.Type == "name")!.Value))
 				.ForMember(d => d.Id, op => op.MapFrom(x => x.SingleOrDefault(c => c.Type == "sub")!.Value))
-				.ForMember(d => d.Roles, op => op.MapFrom(x => x.Where(c => c.Type == "role")))
+				.ForMember(d => d.Roles, op => op.MapFrom(x => x.Where(c => c.Type == "role").Select(c => c.Value)))
 				.ForMember(d => d.PictureXS, op => op.MapFrom(x => x.SingleOrDefault(c => c.Type == "picture_xs")!.Value))
 				.ForMember(d => d.PictureS, op => op.MapFrom(x => x.SingleOrDefault(c => c.Type == "picture_s")!.Value))
 				.ForMember(d => d.PictureM, op => op.MapFrom(x => x.SingleOrDefault(c => c.Type == "picture_m")!.Value))

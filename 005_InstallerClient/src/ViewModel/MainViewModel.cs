@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using EngineeringSoftwareCommon.Feedback.API.Client.Api.ExceptionLog.Dto;
 using EngineeringSoftwareCommon.GroupIdentityClient;
 using EngineeringSoftwareCommon.GroupIdentityClient.Service.User;
 using EngineeringSoftwareCommon.Wpf.Identity.ViewModel;
@@ -16,7 +15,6 @@ using EngineeringSoftwareCommon.WpfStyles.Resources;
 using Hardcodet.Wpf.TaskbarNotification;
 using Installer.Client.Core.ApplicationStorage.PersistentModels;
 using Installer.Client.Core.ViewModel.Installation;
-using Installer.Client.Core.ViewModel.Interface;
 using Installer.Client.PackageManagement;
 using Installer.Client.Services.Installation;
 using Installer.Client.Services.Persistence;
@@ -27,8 +25,6 @@ using Installer.Client.Core;
 using Installer.Client.Core.Installing.Data;
 using Installer.Client.Core.Installing.Data.Result;
 using Installer.Client.Core.Taskbar;
-using Installer.Client.Services.Logging;
-using Installer.Client.ViewModel.Core;
 using Installer.Client.ViewModel.Installation;
 using Installer.Client.ViewModel.News;
 using Installer.Client.ViewModel.Popups;
@@ -314,6 +310,8 @@ public class MainViewModel : EngineeringSoftwareCommon.WpfStyles.Base.BaseViewMo
         }
     }
 
+    public bool PopupDisplayed => _popups.Any(p => p.PopupDisplayed);
+
     public bool NeedsUac
     {
         get => _needUac;
@@ -463,7 +461,7 @@ public class MainViewModel : EngineeringSoftwareCommon.WpfStyles.Base.BaseViewMo
             {
                 ShowBrowser(true);
 
-                BrowserPopupViewModel.ShowPopup(show: true);
+                BrowserPopupViewModel.ShowPopup(allowCancel: true);
                 BrowserPopupViewModel.Url = url;
                 BrowserPopupViewModel.CancelationToken = _cancellationTokenSource;
                 return true;
@@ -1237,7 +1235,7 @@ public class MainViewModel : EngineeringSoftwareCommon.WpfStyles.Base.BaseViewMo
             if (package.InstallableDeltaVersions.Count != 0)
             {
                 var installationStatus = await _installationService.GetInstallationStatusAsync(package.PackageInfo.Id);
-                newUpdateAvailable |= installationStatus == InstallationStatus.UpdateAvailable;
+                newUpdateAvailable |= installationStatus == InstallationStatus.Installed;
             }
         }
 

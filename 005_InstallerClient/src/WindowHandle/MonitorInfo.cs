@@ -1,3 +1,5 @@
+using EngineeringSoftwareCommon.WpfStyles.Window.WindowHandle;
+
 namespace Installer.Client.WindowHandle
 {
     /// <summary>

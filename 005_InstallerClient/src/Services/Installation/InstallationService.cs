@@ -51,9 +51,9 @@ namespace Installer.Client.Services.Installation
                 path,
                 reportingAction);
 
-            // Tracking happens only when the state is Succeded; every other state is returned
+            // Tracking happens only when the state is Success; every other state is returned
             // untracked.
-            if (installationResult.InstallationState == InstallationState.Succeded)
+            if (installationResult.InstallationState == InstallationState.Success)
             {
                 // Links the package data with the installable's id, so an installed version is
                 // recorded against its package.

@@ -32,7 +32,7 @@ namespace Installer.Client.Core.Installing.Data.Models.Entities
 
         public PackageInfo Package { get; set; }
 
-        public InstalledPackage Parent { get; set; }
+        public InstalledPackage? Parent { get; set; }
 
         public List<InstalledPackage> Children { get; set; }
 
