@@ -201,6 +201,8 @@ public class GroupIdentityProvider : IDisposable, IAccessTokenProvider
                 {
                     return await LoginAsync(credential.Username, cancellationToken) != null;
                 }
+
+            return result;
         }
 
         return false;
