@@ -109,7 +109,7 @@ namespace Installer.Client.TicketReport
                 if (package.InstalledInstallables.Any())
                 {
                     stringBuilder.Append("InstallableVersion Ids: ");
-                    package.InstalledInstallables.ForEach(x => stringBuilder.Append($"{x} "));
+                    package.InstalledInstallables.ForEach(x => stringBuilder.Append($"{x.InstalledInstallableVersion} "));
                     stringBuilder.AppendLine("<br />");
                 }
             }
