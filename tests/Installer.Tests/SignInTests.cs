@@ -11,6 +11,7 @@ using Xunit;
 namespace Installer.Tests;
 
 // Needs the sign-in stand-in (stubs/start.sh) on 127.0.0.1:5090; settings as in 005 App.config.
+[Collection("SignIn")]
 public sealed class SignInTests : IDisposable
 {
     private const string Authority = "http://127.0.0.1:5090";

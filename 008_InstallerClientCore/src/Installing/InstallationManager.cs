@@ -667,7 +667,7 @@ public class InstallationManager
 
                 MoveInstallScripts(installableId, versionIndex, fileDataList);
 
-                if (!TryToDeleteDeltaFiles(fileDataList, reportingAction, versionIndex, ref result))
+                if (!TryToDeleteDeltaFiles(installableInfo.FileInfo, reportingAction, versionIndex, ref result))
                 {
                     return result;
                 }

@@ -172,7 +172,7 @@ namespace Installer.Client.Core.Migrations
                     b.Property<bool>("HasSucceded")
                         .HasColumnType("INTEGER");
 
-                    b.Property<long>("PackageId")
+                    b.Property<long?>("PackageId")
                         .HasColumnType("INTEGER");
 
                     b.Property<long?>("ParentId")
@@ -324,9 +324,7 @@ namespace Installer.Client.Core.Migrations
                 {
                     b.HasOne("Installer.Client.Core.Installing.Data.Models.Entities.PackageInfo", "Package")
                         .WithMany()
-                        .HasForeignKey("PackageId")
-                        .OnDelete(DeleteBehavior.Cascade)
-                        .IsRequired();
+                        .HasForeignKey("PackageId");
 
                     b.HasOne("Installer.Client.Core.Installing.Data.Models.Entities.InstalledPackage", "Parent")
                         .WithMany("Children")

@@ -140,7 +140,7 @@ namespace Installer.Client.Core.Migrations
                     Id = table.Column<long>(type: "INTEGER", nullable: false)
                         .Annotation("Sqlite:Autoincrement", true),
                     HasSucceded = table.Column<bool>(type: "INTEGER", nullable: false),
-                    PackageId = table.Column<long>(type: "INTEGER", nullable: false),
+                    PackageId = table.Column<long>(type: "INTEGER", nullable: true),
                     ParentId = table.Column<long>(type: "INTEGER", nullable: true)
                 },
                 constraints: table =>
@@ -150,8 +150,7 @@ namespace Installer.Client.Core.Migrations
                         name: "FK_Packages_PackageInfo_PackageId",
                         column: x => x.PackageId,
                         principalTable: "PackageInfo",
-                        principalColumn: "Id",
-                        onDelete: ReferentialAction.Cascade);
+                        principalColumn: "Id");
                     table.ForeignKey(
                         name: "FK_Packages_Packages_ParentId",
                         column: x => x.ParentId,

@@ -169,7 +169,7 @@ namespace Installer.Client.Core.Migrations
                     b.Property<bool>("HasSucceded")
                         .HasColumnType("INTEGER");
 
-                    b.Property<long>("PackageId")
+                    b.Property<long?>("PackageId")
                         .HasColumnType("INTEGER");
 
                     b.Property<long?>("ParentId")
@@ -321,9 +321,7 @@ namespace Installer.Client.Core.Migrations
                 {
                     b.HasOne("Installer.Client.Core.Installing.Data.Models.Entities.PackageInfo", "Package")
                         .WithMany()
-                        .HasForeignKey("PackageId")
-                        .OnDelete(DeleteBehavior.Cascade)
-                        .IsRequired();
+                        .HasForeignKey("PackageId");
 
                     b.HasOne("Installer.Client.Core.Installing.Data.Models.Entities.InstalledPackage", "Parent")
                         .WithMany("Children")

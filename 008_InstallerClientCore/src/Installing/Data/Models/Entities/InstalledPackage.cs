@@ -30,7 +30,7 @@ namespace Installer.Client.Core.Installing.Data.Models.Entities
             set => _installedInstallables = value;
         }
 
-        public PackageInfo Package { get; set; }
+        public PackageInfo? Package { get; set; }
 
         public InstalledPackage? Parent { get; set; }
 
