@@ -1,6 +1,5 @@
 using System.IO;
 using System.IO.Compression;
-using System.Net.Http;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -9,14 +8,12 @@ using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
 using EngineeringSoftwareCommon.Feedback.FeedbackApiClient;
 using EngineeringSoftwareCommon.Feedback.MapperProfiles;
-using EngineeringSoftwareCommon.GroupIdentityClient;
 using EngineeringSoftwareCommon.GroupIdentityClient.Service.User;
 using Installer.Client.Core.Installing.Data.Models;
 using Installer.Client.Core.Installing.Data.Models.Entities;
 using Installer.Client.MapperProfiles;
 using Installer.Client.Services.Installation;
 using Installer.Client.TicketReport;
-using Ninject.Extensions.Logging.Serilog;
 using Xunit;
 
 namespace Installer.Tests;
@@ -27,29 +24,15 @@ namespace Installer.Tests;
 // UploadStatusAction.Report; that method reads WPF's Application.Current, so it fails to load here whatever the action
 // and ends the test host from the thread pool. So this sends one layer lower, as SendFeedbackAsync does, with
 // ReportFactory's message text, the signed-in user and the installed packages.
-[Collection("SignIn")]
-public sealed class FeedbackEndToEndTests : IDisposable
+public sealed class FeedbackEndToEndTests : SignInTestBase
 {
-    private readonly string _dir = Directory.CreateTempSubdirectory("installer-feedback-").FullName;
-    private readonly string? _previousDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-    private readonly HttpClient _browser = new();
-
-    public FeedbackEndToEndTests() => Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dir); // credential stand-in's folder
-
-    public void Dispose()
-    {
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", _previousDataHome);
-        Directory.Delete(_dir, true);
-    }
 
     [Fact]
     public async Task ReportTextAndZipReachTheFeedbackServer()
     {
         var mapper = new MapperConfiguration(c => { c.AddProfile<InstallerClientMappingProfile>(); c.AddProfile<FeedbackMappingProfile>(); }).CreateMapper();
-        var identity = new GroupIdentityProvider(new SerilogLogger(), "http://127.0.0.1:5090", "Installer.Client",
-            "openid profile email offline_access", new[] { 5091, 5092, 5093 }, "");
-        var user = await new UserService(identity, mapper) { BrowserLoginProvider = new BrowserLoginProvider(url => { _ = _browser.GetAsync(url); return true; }, () => true) }
-            .GetIdentityAsync(CancellationToken.None);
+        var identity = Identity();
+        var user = await new UserService(identity, mapper) { BrowserLoginProvider = Browser() }.GetIdentityAsync(CancellationToken.None);
         var dataFolder = Directory.CreateDirectory(Path.Combine(_dir, "data")).FullName;
         File.WriteAllText(Path.Combine(dataFolder, "settings.json"), "{\"theme\":\"dark\"}");
         using var db = new InstallationDbContext(Path.Combine(dataFolder, "installation.db"));

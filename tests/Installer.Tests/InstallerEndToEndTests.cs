@@ -1,5 +1,4 @@
 using System.IO;
-using System.Net.Http;
 using AutoMapper;
 using EngineeringSoftwareCommon.GroupIdentityClient;
 using Installer.Client.ApiClient;
@@ -33,15 +32,11 @@ namespace Installer.Tests;
 
 // Needs the sign-in (5090) and installer server (5080) stand-ins. The objects are built as 005 App.ConfigureContainer
 // binds them, with the values of its App.config and temp folders for the program's own ones.
-[Collection("SignIn")]
-public sealed class InstallerEndToEndTests : IDisposable
+public sealed class InstallerEndToEndTests : SignInTestBase
 {
-    private const string Authority = "http://127.0.0.1:5090", ServerUrl = "http://127.0.0.1:5080";
-    private readonly string _dir = Directory.CreateTempSubdirectory("installer-e2e-").FullName;
-    private readonly string? _previousDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+    private const string ServerUrl = "http://127.0.0.1:5080";
     private readonly IMapper _mapper = new MapperConfiguration(c => c.AddProfile<InstallerClientMappingProfile>()).CreateMapper();
     private readonly SerilogLogger _logger = new();
-    private readonly HttpClient _browser = new();
     private readonly GroupIdentityProvider _identity;
     private readonly InstallationDbContext _db;
     private readonly InstallationManager _manager;
@@ -52,24 +47,19 @@ public sealed class InstallerEndToEndTests : IDisposable
 
     public InstallerEndToEndTests()
     {
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dir); // credential stand-in's folder
-        _identity = Identity(new BrowserLoginProvider(url => { _ = _browser.GetAsync(url); return true; }, () => true));
+        _identity = Identity();
         _download = Download(_identity);
         _db = new InstallationDbContext(Path.Combine(_dir, "installation.db"));
         _manager = Manager(_db, Path.Combine(_dir, "InstallerInfo.xml"));
         _install = new InstallationService(_manager);
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         _identity.Dispose();
         _db.Dispose();
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", _previousDataHome);
-        Directory.Delete(_dir, true);
+        base.Dispose();
     }
-
-    private GroupIdentityProvider Identity(BrowserLoginProvider browser) => new(_logger, Authority, "Installer.Client",
-        "openid profile email offline_access", new[] { 5091, 5092, 5093 }, "") { BrowserLoginProvider = browser };
 
     private DownloadService Download(IAccessTokenProvider identity) => new(new InstallableDownloadManager(ServerUrl, Downloads,
         new InstallerDataProviderFactory(ServerUrl, identity), _mapper, identity, _logger, new DirectoryAccessGrant(_logger)));

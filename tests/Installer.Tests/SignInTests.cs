@@ -1,39 +1,18 @@
 using System.IO;
-using System.Net.Http;
 using AutoMapper;
 using CredentialManagement;
 using EngineeringSoftwareCommon.GroupIdentityClient;
 using EngineeringSoftwareCommon.GroupIdentityClient.Service.User;
 using Installer.Client.MapperProfiles;
-using Ninject.Extensions.Logging.Serilog;
 using Xunit;
 
 namespace Installer.Tests;
 
-// Needs the sign-in stand-in (stubs/start.sh) on 127.0.0.1:5090; settings as in 005 App.config.
-[Collection("SignIn")]
-public sealed class SignInTests : IDisposable
+public sealed class SignInTests : SignInTestBase
 {
-    private const string Authority = "http://127.0.0.1:5090";
-    private readonly string _dataHome = Directory.CreateTempSubdirectory("installer-signin-").FullName;
-    private readonly string? _previousDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
     private readonly IMapper _mapper = new MapperConfiguration(c => c.AddProfile<InstallerClientMappingProfile>()).CreateMapper();
-    private readonly HttpClient _browser = new();
-    private int _opened;
 
-    public SignInTests() => Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataHome); // credential stand-in's folder
-
-    public void Dispose()
-    {
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", _previousDataHome);
-        Directory.Delete(_dataHome, true);
-    }
-
-    private UserService NewUserService() => new(new GroupIdentityProvider(new SerilogLogger(), Authority, "Installer.Client",
-        "openid profile email offline_access", new[] { 5091, 5092, 5093 }, ""), _mapper)
-    {
-        BrowserLoginProvider = new BrowserLoginProvider(url => { _opened++; _ = _browser.GetAsync(url); return true; }, () => true)
-    };
+    private UserService NewUserService() => new(Identity(), _mapper) { BrowserLoginProvider = Browser() };
 
     private static Credential Saved() { var c = new Credential { Target = Authority }; return c.Load() ? c : null; }
 
@@ -64,7 +43,7 @@ public sealed class SignInTests : IDisposable
     [Fact]
     public async Task SecretProviderGetsTokenWithItsRequestFile()
     {
-        var file = Path.Combine(_dataHome, "token-request.json");
+        var file = Path.Combine(_dir, "token-request.json");
         File.WriteAllText(file, $$"""{"Address":"{{Authority}}/token","ClientId":"installer-service","ClientSecret":"secret","Scope":"api"}""");
         using var provider = new GroupIdentityWithSecretProvider(file);
         Assert.False(string.IsNullOrEmpty(await provider.GetAccessTokenAsync(CancellationToken.None)));
