@@ -51,6 +51,11 @@ api.MapGet("/InstallablePackage/GetPackagesWithInstallables", (HttpRequest reque
         {
             package.PackageInfo.IconUrl = new Uri(new Uri($"{request.Scheme}://{request.Host}"), package.PackageInfo.IconUrl).ToString();
         }
+        // A start file is a .cmd, which only Windows starts; elsewhere (the tests on Linux) hand out its .sh twin.
+        if (!OperatingSystem.IsWindows() && package.PackageInfo.StartPath?.EndsWith(".cmd") == true)
+        {
+            package.PackageInfo.StartPath = Path.ChangeExtension(package.PackageInfo.StartPath, ".sh");
+        }
         package.Children.ForEach(Complete);
     }
     packages.ForEach(Complete);

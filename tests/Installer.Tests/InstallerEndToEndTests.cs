@@ -98,7 +98,7 @@ public sealed class InstallerEndToEndTests : SignInTestBase
         var section = Assert.Single(await _download.QueryVersionAsync(default));
         Assert.Equal(("Tools", PackageType.Category), (section.PackageInfo.Name, section.PackageInfo.Type));
         Assert.Equal(new[] { (10L, 100L), (20L, 200L) }, section.Children.Select(x => (x.PackageInfo.Id, Assert.Single(x.Installables).Id)));
-        Assert.Equal($"{ServerUrl}/icons/blank.png", section.Children[0].PackageInfo.IconUrl);
+        Assert.Equal($"{ServerUrl}/icons/blank.ico", section.Children[0].PackageInfo.IconUrl);
 
         var news = (await new NewsRepository(_mapper, _download).GetLatestNewsAsync(default)).ToList();
         Assert.Equal(new[] { "https://example.com/news/1", "https://example.com/news/2" }, news.Select(x => x.Hyperlink.AbsoluteUri));
@@ -130,7 +130,7 @@ public sealed class InstallerEndToEndTests : SignInTestBase
     {
         Assert.Equal(InstallationState.Success, (await InstallAsync(1)).InstallationState);
 
-        var files = new[] { "PackageA/app.cmd", "PackageA/app.sh", "PackageA/old.txt", "PackageA/readme.txt" };
+        var files = new[] { "PackageA/app.cmd", "PackageA/app.ico", "PackageA/app.sh", "PackageA/old.txt", "PackageA/readme.txt" };
         Assert.Equal(files, InstalledFiles());
         var installable = Assert.Single(await _install.GetInstalledInstallablesAsync());
         Assert.Equal((100L, 1L), (installable.Id, installable.InstalledInstallableVersion));
@@ -151,7 +151,7 @@ public sealed class InstallerEndToEndTests : SignInTestBase
 
         Assert.Equal(InstallationState.Success, (await InstallAsync(2)).InstallationState);
 
-        var files = new[] { "PackageA/app.cmd", "PackageA/app.sh", "PackageA/new.txt", "PackageA/readme.txt" };
+        var files = new[] { "PackageA/app.cmd", "PackageA/app.ico", "PackageA/app.sh", "PackageA/new.txt", "PackageA/readme.txt" };
         Assert.Equal(files, InstalledFiles());
         Assert.Equal(files, Assert.Single(await _install.GetInstalledInstallablesAsync()).FileInfo.Select(x => x.Path).Order());
         Assert.Empty(await UpdatesAsync());
