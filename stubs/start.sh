@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts the stand-ins on loopback and waits until each answers; stop.sh ends them by the ids saved here.
+# Starts the stand-ins on loopback (building a .NET stand-in not yet built) and waits until each answers; stop.sh ends them by the ids saved here.
 #   sign-in (oauth2-mock-server)  http://127.0.0.1:5090
 #   installer server (InstallerApi) http://127.0.0.1:5080
 #   feedback server (FeedbackApi)   http://127.0.0.1:5081
@@ -38,6 +38,11 @@ fi
 for api in InstallerApi:5080 FeedbackApi:5081; do
   name=${api%%:*}; port=${api##*:}
   dll=$(ls $name/bin/*/*/$name.dll 2>/dev/null | head -n 1)
+  if [ -z "$dll" ]; then # fresh clone: build the stand-in first
+    dotnet build "$name/$name.csproj" > "run/$name.build.log" 2>&1 \
+      || { echo "stand-in $name did not build" >&2; cat "run/$name.build.log" >&2; ok=1; continue; }
+    dll=$(ls $name/bin/*/*/$name.dll 2>/dev/null | head -n 1)
+  fi
   if [ -n "$dll" ]; then
     (cd $name && exec dotnet "${dll#$name/}" --urls "http://127.0.0.1:$port") > "run/$name.log" 2>&1 &
     echo $! >> run/pids
