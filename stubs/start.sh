@@ -37,12 +37,10 @@ if [ -f node_modules/.bin/azurite-blob ]; then
 fi
 for api in InstallerApi:5080 FeedbackApi:5081; do
   name=${api%%:*}; port=${api##*:}
-  dll=$(ls $name/bin/*/*/$name.dll 2>/dev/null | head -n 1)
-  if [ -z "$dll" ]; then # fresh clone: build the stand-in first
+  ls $name/bin/*/*/$name.dll > /dev/null 2>&1 || # fresh clone: build the stand-in first
     dotnet build "$name/$name.csproj" > "run/$name.build.log" 2>&1 \
-      || { echo "stand-in $name did not build" >&2; cat "run/$name.build.log" >&2; ok=1; continue; }
-    dll=$(ls $name/bin/*/*/$name.dll 2>/dev/null | head -n 1)
-  fi
+    || { echo "stand-in $name did not build" >&2; cat "run/$name.build.log" >&2; ok=1; continue; }
+  dll=$(ls $name/bin/*/*/$name.dll 2>/dev/null | head -n 1)
   if [ -n "$dll" ]; then
     (cd $name && exec dotnet "${dll#$name/}" --urls "http://127.0.0.1:$port") > "run/$name.log" 2>&1 &
     echo $! >> run/pids
