@@ -11,14 +11,14 @@ namespace Installer.Client.SetFolderPermission
     {
         public static void Main(string[] args)
         {
-            if (args.Length > 0)
+            if (args.Length > 1)
             {
-                var path = string.Join("", args);
-                GrantAdminRights(path);
+                var path = string.Join("", args[1..]);
+                GrantAdminRights(path, args[0]);
             }
         }
 
-        public static void GrantAdminRights(string folderPath)
+        public static void GrantAdminRights(string folderPath, string userSid)
         {
             string createFolderFilePath = "CreateFolder.bat";
             string tempLogFilePath = @"C:\Temp\redirectinstaller";
@@ -27,9 +27,8 @@ namespace Installer.Client.SetFolderPermission
             var batFileFullName = Path.Combine(batDirectory, createFolderFilePath);
             File.WriteAllText(batFileFullName, "IF not exist %1 (mkdir %1)" + Environment.NewLine + "icacls %1 /t /grant %2:(OI)(CI)F");
 
-            SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-            var accountName = sid.Translate(typeof(NTAccount)) as NTAccount;
-            var account = accountName.ToString();
+            SecurityIdentifier sid = new SecurityIdentifier(userSid);
+            var account = "*" + sid.Value;
 
             var safeFolderPath = folderPath?.Replace("\"", "");
 
@@ -48,10 +47,12 @@ namespace Installer.Client.SetFolderPermission
             {
                 StartInfo = startInfo
             };
-            process.Start();
-            process.WaitForExit();
-
-            if (File.Exists(tempLogFilePath))
+            try
+            {
+                process.Start();
+                process.WaitForExit();
+            }
+            finally
             {
                 File.Delete(batFileFullName);
                 Directory.Delete(batDirectory);
