@@ -32,7 +32,9 @@ public static class IconExtractor
 
         NativeMethods.SHGetFileInfo(path, 0, out shFileInfo, (uint)size, flags);
 
-        return Icon.FromHandle(shFileInfo.HIcon);
+        var icon = (Icon)Icon.FromHandle(shFileInfo.HIcon).Clone();
+        NativeMethods.DestroyIcon(shFileInfo.HIcon);
+        return icon;
     }
 
     public static Icon? ExtractIconFromShortCut(string? executablePath)

@@ -4,6 +4,7 @@ using Installer.Client.Core.Installing.Data;
 using Installer.Client.Core.Installing.Data.FileLocking;
 using Installer.Client.Core.Installing.Data.Models;
 using Installer.Client.Core.Installing.Data.Models.Entities;
+using Installer.Client.Core.Installing.Data.Result;
 using Installer.Core.DTO;
 using Microsoft.EntityFrameworkCore;
 using Ninject.Extensions.Logging;
@@ -63,6 +64,53 @@ public sealed class InstallationDbTests : IDisposable
         var updates = await Manager(db).GetUpdatesAsync(1, offered);
 
         Assert.Equal(new[] { (7L, 6L), (8L, 1L) }, updates.Select(x => (x.Id, x.VersionIndex)));
+    }
+
+    [Fact]
+    public async Task UpdatesOfAllPackagesAreVersionsNewerThanInstalledOnes()
+    {
+        using var db = new InstallationDbContext(DbPath);
+        db.InstalledInstallableInfo.Add(new InstalledInstallableInfo { Id = 7, InstalledInstallableVersion = 5, FileInfo = new(), Users = new() });
+        await db.SaveChangesAsync();
+        var offered = new[] { 5L, 6 }.Select(v => new InstallableVersionInfo { Id = 7, VersionIndex = v });
+
+        var updates = await Manager(db).GetUpdatesAsync(offered);
+
+        Assert.Equal(new[] { 6L }, updates.Select(x => x.VersionIndex));
+    }
+
+    [Fact]
+    public async Task ReadOnlyContextRefusesWrites()
+    {
+        new InstallationDbContext(DbPath).Dispose();
+        using var db = new InstallationDbContext(DbPath, true);
+        db.Users.Add(new User { Username = "user" });
+
+        await Assert.ThrowsAnyAsync<DbUpdateException>(() => db.SaveChangesAsync());
+    }
+
+    [Fact]
+    public void PackagesCompareWithTheirParentAndUnloadedLists()
+    {
+        InstalledPackage parent() { var p = new InstalledPackage { Id = 1 }; p.Children = new() { new InstalledPackage { Id = 2, Parent = p } }; return p; }
+        var (left, right) = (parent(), parent());
+
+        Assert.Equal(left.Children[0], right.Children[0]);
+        Assert.Equal(left, right);
+        Assert.Equal(left.GetHashCode(), right.GetHashCode());
+        Assert.Equal(new InstalledPackage { Id = 3 }, new InstalledPackage { Id = 3 });
+    }
+
+    [Fact]
+    public void ResultWithoutMessageOrLockingFilesReadsEmpty() => Assert.Equal(string.Empty, new InstallationResult().ToString());
+
+    [Fact]
+    public async Task WaitingForLockingProcessesPassesOneThatHasExited()
+    {
+        using var exited = System.Diagnostics.Process.Start("true")!;
+        exited.WaitForExit();
+
+        await new FileLockInspector().WaitForProcessesAsync(new[] { exited.Id });
     }
 
     internal sealed class NullLogger : ILogger

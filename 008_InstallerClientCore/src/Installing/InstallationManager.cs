@@ -448,7 +448,7 @@ public class InstallationManager
     {
         var installedInstallables = await _installationDbContext.InstalledInstallableInfo.ToListAsync();
         return installableVersions
-            .Where((x) => installedInstallables.Where((c) => c.Id == x.Id && x.VersionIndex > c.InstalledInstallableVersion) == null);
+            .Where((x) => installedInstallables.Any((c) => c.Id == x.Id && x.VersionIndex > c.InstalledInstallableVersion));
     }
 
     public async Task SetInstallDirAsync(string installDir)
@@ -755,7 +755,7 @@ public class InstallationManager
                     StartInfo = new ProcessStartInfo(scriptPath)
                     {
                         FileName = @"C:\Windows\System32\cmd.exe",
-                        Arguments = $@"/c ""{scriptPath}"" {InstallDir} 1>&2 2> {redirectFilePath}",
+                        Arguments = $@"/c """"{scriptPath}"" ""{InstallDir}"" 1>&2 2> ""{redirectFilePath}""""",
                         WorkingDirectory = InstallDir,
                         WindowStyle = ProcessWindowStyle.Hidden,
                         CreateNoWindow = true,

@@ -11,5 +11,8 @@ namespace EngineeringSoftwareCommon.WpfStyles.Resources
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         public static extern IntPtr LoadImage(IntPtr hinst, string lpszName, uint uType, int cxDesired, int cyDesired, uint fuLoad);
+
+        [DllImport("user32.dll")]
+        public static extern bool DestroyIcon(IntPtr hIcon);
     }
 }

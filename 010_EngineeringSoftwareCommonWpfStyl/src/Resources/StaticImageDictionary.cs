@@ -77,7 +77,9 @@ namespace EngineeringSoftwareCommon.WpfStyles.Resources
             // A "#" string names a resource by number, and type 1 requests an icon. The width and
             // height are the system small-icon metrics cast to whole pixels.
             IntPtr UACIcon = NativeMethods.LoadImage(IntPtr.Zero, "#106", 1, (int)SystemParameters.SmallIconWidth, (int)SystemParameters.SmallIconHeight, 0);
-            return Imaging.CreateBitmapSourceFromHIcon(UACIcon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            var icon = Imaging.CreateBitmapSourceFromHIcon(UACIcon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            NativeMethods.DestroyIcon(UACIcon);
+            return icon;
         }
     }
 }

@@ -11,8 +11,15 @@ namespace Installer.Client.Core.Installing.Data.FileLocking
         {
             foreach (var processId in processIds)
             {
-                var process = Process.GetProcessById(processId);
-                await process.WaitForExitAsync();
+                try
+                {
+                    using var process = Process.GetProcessById(processId);
+                    await process.WaitForExitAsync();
+                }
+                catch (ArgumentException)
+                {
+                    // The process has already exited.
+                }
             }
         }
 
@@ -20,8 +27,15 @@ namespace Installer.Client.Core.Installing.Data.FileLocking
         {
             foreach (var processId in processIds)
             {
-                var process = Process.GetProcessById(processId);
-                process.Kill();
+                try
+                {
+                    using var process = Process.GetProcessById(processId);
+                    process.Kill();
+                }
+                catch (ArgumentException)
+                {
+                    // The process has already exited.
+                }
             }
         }
 
@@ -66,7 +80,7 @@ namespace Installer.Client.Core.Installing.Data.FileLocking
         {
             try
             {
-                return FileUtil.GetLockingProcesses(strFile).Select(x => new LockingProcessInformation(x.Id, x.ProcessName));
+                return FileUtil.GetLockingProcesses(strFile).Select(x => new LockingProcessInformation(x.Id, x.ProcessName)).ToList();
             }
             catch (Exception)
             {

@@ -1,7 +1,6 @@
 using Installer.Client.Core.Installing.Data.Models.Entities;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
-using System.Data.SQLite;
 
 namespace Installer.Client.Core.Installing.Data.Models
 {
@@ -65,9 +64,7 @@ namespace Installer.Client.Core.Installing.Data.Models
                 Pooling = false,
             };
 
-            SQLiteConnection connection = new SQLiteConnection(builder.ConnectionString);
-
-            options.UseSqlite(connection);
+            options.UseSqlite(builder.ConnectionString);
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Installer.Client.Core.Installing.Data.Result
             }
             else
             {
-                return this.Message.ToString();
+                return this.Message ?? string.Empty;
             }
         }
     }

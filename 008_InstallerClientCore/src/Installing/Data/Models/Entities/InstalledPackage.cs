@@ -56,15 +56,15 @@ namespace Installer.Client.Core.Installing.Data.Models.Entities
             return other is not null &&
                    Id == other.Id &&
                    HasSucceded == other.HasSucceded &&
-                   _installedInstallables.SequenceEqual(other._installedInstallables) &&
+                   (_installedInstallables ?? []).SequenceEqual(other._installedInstallables ?? []) &&
                    EqualityComparer<PackageInfo>.Default.Equals(Package, other.Package) &&
-                   EqualityComparer<InstalledPackage>.Default.Equals(Parent, other.Parent) &&
-                   Children.SequenceEqual(other.Children);
+                   Parent?.Id == other.Parent?.Id &&
+                   (Children ?? []).SequenceEqual(other.Children ?? []);
         }
 
         public override int GetHashCode()
         {
-            return HashCode.Combine(_lazyLoader, _installedInstallables, Id, HasSucceded, InstalledInstallables, Package, Parent, Children);
+            return HashCode.Combine(Id, HasSucceded, Package);
         }
     }
 }
