@@ -138,11 +138,13 @@ public partial class App : Application, IDisposable
                 
                 ConfigureContainer();
 
-                _ = ComposeObjectsAsync(e.Args.Length == 0 || e.Args[0] != "autostart").ConfigureAwaitRunInline();
+                ComposeObjectsAsync(e.Args.Length == 0 || e.Args[0] != "autostart")
+                    .ContinueWith(task => Log.Error(task.Exception, "Installer could not start."), TaskContinuationOptions.OnlyOnFaulted);
             }
         }
-        catch{
-            //ignore
+        catch (Exception ex){
+            Log.Error(ex, "Installer could not start.");
+            Current.Shutdown();
         }
     }
 

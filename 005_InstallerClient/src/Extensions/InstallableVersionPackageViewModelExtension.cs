@@ -143,7 +143,6 @@ namespace Installer.Client.Extensions
             model.InstallUpdateButtonName = Resources.button_install;
             model.InstallActive = true;
             model.UninstallActive = false;
-            model.ShowPackageDescription = true;
             model.InstallationStatus = InstallationStatus.NotInstalled;
             model.InstallInfo = null;
             model.ShowProgress = false;
@@ -171,6 +170,10 @@ namespace Installer.Client.Extensions
 
                     }
                 }
+            }
+            else
+            {
+                model.MenuItems = null;
             }
 
             model.OnPropertyChanged(nameof(model.MenuItems));

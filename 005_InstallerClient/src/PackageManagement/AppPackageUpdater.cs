@@ -84,12 +84,17 @@ namespace Installer.Client.PackageManagement
                 // Registered before the request, because forcing the app to shut down can end this
                 // process before the await returns.
                 RelaunchHelper.RegisterApplicationRestart("show", RelaunchHelper.RestartFlags.NONE);
-                await _packageManager
-                    .RequestAddPackageByAppInstallerFileAsync(_package.GetAppInstallerInfo().Uri,
-                        AddPackageByAppInstallerOptions.ForceTargetAppShutdown,
-                        _packageManager.GetDefaultPackageVolume());
-
-                System.Windows.Input.Mouse.OverrideCursor = null;
+                try
+                {
+                    await _packageManager
+                        .RequestAddPackageByAppInstallerFileAsync(_package.GetAppInstallerInfo().Uri,
+                            AddPackageByAppInstallerOptions.ForceTargetAppShutdown,
+                            _packageManager.GetDefaultPackageVolume());
+                }
+                finally
+                {
+                    System.Windows.Input.Mouse.OverrideCursor = null;
+                }
             }
         }
 

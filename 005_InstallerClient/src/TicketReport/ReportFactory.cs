@@ -104,7 +104,7 @@ namespace Installer.Client.TicketReport
             // written.
             foreach (var package in installedPackages)
             {
-                stringBuilder.AppendLine($"{package.Package.Name} (Id: {package.Package.Id})");
+                stringBuilder.AppendLine($"{package.Package.Name} (Id: {package.Package.Id})<br />");
 
                 if (package.InstalledInstallables.Any())
                 {

@@ -596,12 +596,17 @@ public class MainViewModel : EngineeringSoftwareCommon.WpfStyles.Base.BaseViewMo
         }
     }
 
+    private static RoutedEventHandler? _balloonTipClickedHandler;
+
     private static void ShowBalloonTip(string message, RoutedEventHandler? clickedEventHandler = null)
     {
         var taskBarNotifierIcon = (TaskbarIcon)Application.Current.MainWindow.FindName("TrayIcon");
                                         
         taskBarNotifierIcon.ShowBalloonTip(Installer.i18n.Resources.info_program_name, message, BalloonIcon.Info);
         
+        if (_balloonTipClickedHandler != null)
+            taskBarNotifierIcon.TrayBalloonTipClicked -= _balloonTipClickedHandler;
+        _balloonTipClickedHandler = clickedEventHandler;
         if (clickedEventHandler != null)
             taskBarNotifierIcon.TrayBalloonTipClicked += clickedEventHandler;
 
@@ -670,7 +675,7 @@ public class MainViewModel : EngineeringSoftwareCommon.WpfStyles.Base.BaseViewMo
             {
                 NotifyForNewUpdates();
             }
-            else
+            else if (_data is null)
             {
                 _data = new InstallerClientDataDto();
                 NotifyForNewUpdates();
@@ -708,7 +713,14 @@ public class MainViewModel : EngineeringSoftwareCommon.WpfStyles.Base.BaseViewMo
                 IdentityViewModel.ShowLogoutButton = true;
                 if (UserInformation == null)
                 {
-                    UserInformation = await _userService.LoginAsync(_cancellationTokenSource!.Token);
+                    try
+                    {
+                        UserInformation = await _userService.LoginAsync(_cancellationTokenSource!.Token);
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.ErrorException("Login failed.", ex);
+                    }
                 }
 
                 RefreshInstallableVersionPackages();

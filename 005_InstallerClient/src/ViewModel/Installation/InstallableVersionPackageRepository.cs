@@ -82,13 +82,13 @@ namespace Installer.Client.ViewModel.Installation
                 CurrentPackage.DisplayInstalling();
                 var installedChildren = CurrentPackage.Children.Where(x => x.InstallationStatus != InstallationStatus.NotInstalled);
                 var exceptions = new List<Exception>();
-                var installed = false;
+                var installed = installedChildren.Any();
 
                 foreach (var package in installedChildren)
                 {
                     try
                     {
-                        installed = await InstallAsync(package, package.Installables.ToList(), nextTrigger, cancellationToken);
+                        installed &= await InstallAsync(package, package.Installables.ToList(), nextTrigger, cancellationToken);
                     }
                     catch (Exception e)
                     {
@@ -310,7 +310,7 @@ namespace Installer.Client.ViewModel.Installation
         {
             var installedPackages = await _installationService.GetInstalledPackagesAsync();
 
-            InstalledInstallableVersionPackages = CreatePackages(installedPackages.Where(x => x.Parent is null));
+            InstalledInstallableVersionPackages = CreatePackages(installedPackages.Where(x => x.Parent is null)).ToList();
         }
 
         public async Task<bool> LoadInstallableVersionPackagesAsync(CancellationToken cancellationToken = default)
@@ -470,8 +470,9 @@ namespace Installer.Client.ViewModel.Installation
             var installedOffline = installedPackages.Where(x => x.Parent is null && !installedInstallableVersionPackagesList.Select(c => c.PackageInfo.Id).Contains(x.Package.Id)).ToList();
             if (installedOffline.Count != 0)
             {
-                installedInstallableVersionPackagesList.AddRange(CreatePackages(installedOffline));
-                allInstallableVersionPackagesCombined.AddRange(CreatePackages(installedOffline));
+                var installedOfflinePackages = CreatePackages(installedOffline).ToList();
+                installedInstallableVersionPackagesList.AddRange(installedOfflinePackages);
+                allInstallableVersionPackagesCombined.AddRange(installedOfflinePackages);
             }
             InstalledInstallableVersionPackages = installedInstallableVersionPackagesList;
 
@@ -675,6 +676,7 @@ namespace Installer.Client.ViewModel.Installation
                     packageToInstall.InstallableDeltaVersions.AddRange(installableVersions);
                 }
             }
+            CurrentPackage.ProgressCount = 0;
             CurrentPackage.TotalCount = packageToInstall.InstallableDeltaVersions.Count;
 
             foreach (var versionInfo in packageToInstall.InstallableDeltaVersions.OrderBy(x => x.Priority))

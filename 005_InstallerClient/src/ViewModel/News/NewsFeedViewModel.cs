@@ -12,7 +12,7 @@ public class NewsFeedViewModel
 	{
 		OpenHyperlinkCommand = new AsyncCommand(() =>
 		{
-			var process = new Process();
+			using var process = new Process();
 			process.StartInfo.UseShellExecute = true;
 			process.StartInfo.FileName = Hyperlink.AbsoluteUri;
 			process.Start();

@@ -21,7 +21,7 @@ public class UpdateErrorPopupViewModel : BasePopupViewModel
 		});
 		OpenUpdateLinkCommand = new AsyncCommand(() =>
 		{
-			var process = new Process();
+			using var process = new Process();
 			process.StartInfo.UseShellExecute = true;
 			process.StartInfo.FileName = _webLinks.DownloadAppLink;
 			process.Start();
