@@ -63,7 +63,7 @@ public class GroupIdentityProvider : IDisposable, IAccessTokenProvider
 
     public IEnumerable<Claim> GetIdentity()
     {
-        var cts = new CancellationTokenSource(new TimeSpan(0, 15, 0));
+        using var cts = new CancellationTokenSource(new TimeSpan(0, 15, 0));
         var task = GetIdentityAsync(cts.Token);
         return task.Result;
     }

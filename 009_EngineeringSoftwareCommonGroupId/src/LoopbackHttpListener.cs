@@ -53,6 +53,7 @@ public class LoopbackHttpListener : IAsyncDisposable
         using var registration = cancellationToken.Register(() => _source.TrySetCanceled());
         var task = await Task.WhenAny(Task.Delay(timeoutInSeconds * 1000, cancellationToken), _source.Task);
         if (task == _source.Task) return await _source.Task;
+        cancellationToken.ThrowIfCancellationRequested();
         throw new TimeoutException();
     }
 
