@@ -16,9 +16,9 @@ namespace EngineeringSoftwareCommon.WpfStyles.Commands
             remove { CommandManager.RequerySuggested -= value; }
         }
 
-        public void Execute(object? parameter)
+        public async void Execute(object? parameter)
         {
-            ExecuteAsync(parameter).GetAwaiter();
+            await ExecuteAsync(parameter);
         }
 
         protected void RaiseCanExecuteChanged()

@@ -29,6 +29,6 @@ namespace EngineeringSoftwareCommon.WpfStyles.Commands
 
         public void Execute(object? parameter) => _execute?.Invoke((T)parameter);
 
-        public bool CanExecute(object? parameter) => this._canExecute == null || this._canExecute.Invoke((T)parameter);
+        public bool CanExecute(object? parameter) => this._canExecute == null || this._canExecute.Invoke(parameter is T value ? value : default!);
     }
 }

@@ -20,7 +20,7 @@ namespace EngineeringSoftwareCommon.WpfStyles.Components
             var searchField = dependencyObject as SearchField;
             if (searchField != null)
             {
-                searchField.SearchPlaceholderText = ea.NewValue as string;
+                searchField.SetCurrentValue(_searchPlaceholderText, ea.NewValue as string);
             }
         }
 
@@ -29,7 +29,7 @@ namespace EngineeringSoftwareCommon.WpfStyles.Components
             var searchField = dependencyObject as SearchField;
             if (searchField != null)
             {
-                searchField.SearchInputText = ea.NewValue as string;
+                searchField.SetCurrentValue(_searchInputText, ea.NewValue as string);
             }
         }
 

@@ -9,7 +9,7 @@ namespace EngineeringSoftwareCommon.WpfStyles.Controls
 
         private static readonly DependencyProperty _filterCommandProperty = DependencyProperty.Register(nameof(FilterCommand), typeof(ICommand), typeof(FilterButton));
         private static readonly DependencyProperty _filterCommandParameterProperty = DependencyProperty.Register(nameof(FilterCommandParameter), typeof(object), typeof(FilterButton));
-        private static readonly DependencyProperty _filterProperty = DependencyProperty.Register(nameof(Filter), typeof(string), typeof(FilterButton));
+        private static readonly DependencyProperty _filterProperty = DependencyProperty.Register(nameof(Filter), typeof(bool), typeof(FilterButton));
         private static readonly DependencyProperty _contentProperty = DependencyProperty.Register(nameof(Label), typeof(string), typeof(FilterButton));
 
         public FilterButton()
@@ -27,21 +27,21 @@ namespace EngineeringSoftwareCommon.WpfStyles.Controls
             }
         }
 
-        public string FilterCommandParameter
+        public object FilterCommandParameter
         {
-            get => (string)GetValue(_filterCommandProperty);
-            set
-            {
-                SetValue(_filterCommandProperty, value);
-            }
-        }
-
-        public string FilterCommand
-        {
-            get => (string)GetValue(_filterCommandParameterProperty);
+            get => GetValue(_filterCommandParameterProperty);
             set
             {
                 SetValue(_filterCommandParameterProperty, value);
+            }
+        }
+
+        public ICommand FilterCommand
+        {
+            get => (ICommand)GetValue(_filterCommandProperty);
+            set
+            {
+                SetValue(_filterCommandProperty, value);
             }
         }
 

@@ -17,14 +17,14 @@ namespace EngineeringSoftwareCommon.WpfStyles.Converter
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Expects a string: bool.Parse accepts "True" or "false" in any case, with surrounding
-            // spaces, and throws for a boxed bool or any other text.
-            return (value != null) ? (bool.Parse((string)value)) ? _calletoBlue : _backgroundBrush : _backgroundBrush;
+            // Takes a bool or its text: bool.Parse accepts "True" or "false" in any case, with
+            // surrounding spaces, and throws for any other text.
+            return (value != null) ? (bool.Parse(value.ToString()!)) ? _calletoBlue : _backgroundBrush : _backgroundBrush;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (value != null) ? ((bool)value) ? _calletoBlue : _backgroundBrush : _backgroundBrush;
+            return _calletoBlue.Equals(value);
         }
     }
 }
