@@ -19,7 +19,14 @@ namespace Installer.Core
         {
             while (!token.IsCancellationRequested)
             {
-                await action();
+                try
+                {
+                    await action();
+                }
+                catch (Exception) when (!token.IsCancellationRequested)
+                {
+                    // A failed run does not end the recurrence; the next run tries again.
+                }
                 await Task.Delay(TimeSpan.FromSeconds(repeatSeconds), token);
             }
         }

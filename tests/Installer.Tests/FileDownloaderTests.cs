@@ -48,14 +48,16 @@ public class FileDownloaderTests
         return (listener, new Uri($"http://127.0.0.1:{port}/file.zip"), starts);
     }
 
-    [Fact]
-    public async Task ResumesFromOffsetAndReportsBytesWritten()
+    [Theory]
+    [InlineData(0)]
+    [InlineData(1_000_000_000)] // a rate limit that is not reached
+    public async Task ResumesFromOffsetAndReportsBytesWritten(long maximumBytesPerSecond)
     {
         var (listener, uri, starts) = Serve();
         var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".zip");
         File.WriteAllBytes(path, Source[..12_345]);
         var reports = new List<DownloadReport>();
-        var downloader = new FileDownloader(new HttpClient(), uri, path, Source.Length, 12_345, reportInterval: 0)
+        var downloader = new FileDownloader(new HttpClient(), uri, path, Source.Length, 12_345, maximumBytesPerSecond, reportInterval: 0)
         {
             ReportProcessAction = reports.Add
         };
@@ -69,6 +71,21 @@ public class FileDownloaderTests
         Assert.True(downloader.Done);
         Assert.NotEmpty(reports);
         Assert.All(reports, r => Assert.InRange(r.ReceivedBytes, 12_345 + 1, Source.Length));
+        File.Delete(path);
+    }
+
+    [Fact]
+    public async Task FileOfFullLengthIsDownloadedAnewNotAppendedTo()
+    {
+        var (listener, uri, starts) = Serve();
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".zip");
+        File.WriteAllBytes(path, new byte[Source.Length]);
+        var downloader = new FileDownloader(new HttpClient(), uri, path, Source.Length, Source.Length);
+
+        await downloader.StartAsync(CancellationToken.None);
+        listener.Stop();
+
+        Assert.Equal(Source, File.ReadAllBytes(path));
         File.Delete(path);
     }
 

@@ -24,7 +24,7 @@ namespace Installer.Core.DTO
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HashCode.Combine(Id, InstallableId, ApplicationName, ExecutablePath, IconPath, ShowInSettings, SortOrder);
         }
     }
 }

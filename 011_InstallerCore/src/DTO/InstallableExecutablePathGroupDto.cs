@@ -22,7 +22,7 @@ namespace Installer.Core.DTO
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HashCode.Combine(Id, SortOrder);
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Installer.Core.DTO
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HashCode.Combine(Id, Name, Type, Description, StartPath, SortOrder);
         }
     }
 }

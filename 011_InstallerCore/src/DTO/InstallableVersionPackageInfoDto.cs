@@ -29,15 +29,13 @@ namespace Installer.Core.DTO
         {
             return other != null &&
                    EqualityComparer<InstallableVersionPackageInfo>.Default.Equals(PackageInfo, other.PackageInfo) &&
-                   Installables != null &&
-                   Installables.SequenceEqual(other.Installables ?? Array.Empty<InstallableDto>()) &&
-                   Children != null &&
-                   Children.SequenceEqual(other.Children ?? new List<InstallableVersionPackageInfoDto>());
+                   (Installables ?? Array.Empty<InstallableDto>()).SequenceEqual(other.Installables ?? Array.Empty<InstallableDto>()) &&
+                   (Children ?? new List<InstallableVersionPackageInfoDto>()).SequenceEqual(other.Children ?? new List<InstallableVersionPackageInfoDto>());
         }
 
         public override int GetHashCode()
         {
-            return HashCode.Combine(PackageInfo, Installables, Children);
+            return HashCode.Combine(PackageInfo);
         }
     }
 }

@@ -71,6 +71,7 @@ namespace Installer.Core.Downloading
             if (contentLength == continueAtBytes)
             {
                 continueAtBytes = 0;
+                File.Delete(destination);
             }
             BytesWritten = continueAtBytes;
         }
@@ -152,8 +153,9 @@ namespace Installer.Core.Downloading
 
                                 while (bytesRead != 0 && !_cancellationToken.IsCancellationRequested)
                                 {
+                                    using var writeTimeout = new CancellationTokenSource(15000);
                                     await fs
-                                        .WriteAsync(buffer, 0, bytesRead, new CancellationTokenSource(15000).Token)
+                                        .WriteAsync(buffer, 0, bytesRead, writeTimeout.Token)
                                         .ConfigureAwait(false);
 
                                     BytesWritten += bytesRead;
@@ -161,8 +163,9 @@ namespace Installer.Core.Downloading
 
                                     await ThrottleAndReportProgress(_cancellationToken);
 
+                                    using var readTimeout = new CancellationTokenSource(15000);
                                     bytesRead = await responseStream
-                                        .ReadAsync(buffer, new CancellationTokenSource(15000).Token)
+                                        .ReadAsync(buffer, readTimeout.Token)
                                         .ConfigureAwait(false);
                                 }
 
@@ -208,6 +211,10 @@ namespace Installer.Core.Downloading
                             await Task.Delay(delay, cancellationToken);
                             ReportAndReset(elapsedMilliseconds);
                         }
+                    }
+                    else
+                    {
+                        ReportAndReset(elapsedMilliseconds);
                     }
                 }
                 else if (ReportProcessAction != null)
