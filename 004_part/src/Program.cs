@@ -6,6 +6,6 @@ public class Program
     public static void Main(string[] args)
     {
         Configuration configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-        Process.Start(configuration.AppSettings.Settings["fileName"].Value ?? "", "autostart");
+        Process.Start(configuration.AppSettings.Settings["fileName"]?.Value ?? "", "autostart");
     }
 }
