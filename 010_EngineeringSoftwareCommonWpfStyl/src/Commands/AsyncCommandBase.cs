@@ -16,9 +16,9 @@ namespace EngineeringSoftwareCommon.WpfStyles.Commands
             remove { CommandManager.RequerySuggested -= value; }
         }
 
-        public async void Execute(object? parameter)
+        public void Execute(object? parameter)
         {
-            await ExecuteAsync(parameter);
+            ExecuteAsync(parameter).GetAwaiter();
         }
 
         protected void RaiseCanExecuteChanged()
