@@ -67,8 +67,8 @@ public static class IconExtractor
 
             if (!File.Exists(iconPath))
             {
-                var httpClient = new HttpClient();
-                var response = await httpClient.GetAsync(uri);
+                using var httpClient = new HttpClient();
+                using var response = await httpClient.GetAsync(uri);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -77,12 +77,13 @@ public static class IconExtractor
                         Directory.CreateDirectory(_tempFolder);
                     }
 
-                    var imageStream = await response.Content.ReadAsStreamAsync();
+                    using var imageStream = await response.Content.ReadAsStreamAsync();
 
-                    using (var fileStream = new FileStream(iconPath, FileMode.Create, FileAccess.Write))
+                    using (var fileStream = new FileStream(iconPath + ".part", FileMode.Create, FileAccess.Write))
                     {
                         imageStream.CopyTo(fileStream);
                     }
+                    File.Move(iconPath + ".part", iconPath, true);
                 }
                 else
                 {
@@ -113,9 +114,10 @@ public static class IconExtractor
     {
         if (icon != null)
         {
+            using var bitmap = icon.ToBitmap();
             return new System.Windows.Controls.Image
             {
-                Source = ConvertBitmap(icon.ToBitmap())
+                Source = ConvertBitmap(bitmap)
             };
         }
 

@@ -11,7 +11,8 @@ public static class StringExtension
             using var client = new HttpClient();
             try
             {
-                var statusCode = client.GetAsync(uriResult).Result.StatusCode;
+                using var response = client.GetAsync(uriResult).Result;
+                var statusCode = response.StatusCode;
                 return statusCode == HttpStatusCode.OK || statusCode == HttpStatusCode.Accepted;
             }
             catch

@@ -750,7 +750,7 @@ public class InstallationManager
             else
             {
                 _logger.Debug("Run script as admin: " + scriptPath);
-                Process installProcess = new Process()
+                using Process installProcess = new Process()
                 {
                     StartInfo = new ProcessStartInfo(scriptPath)
                     {
@@ -1000,6 +1000,8 @@ public class InstallationManager
             }
             else if (user != null)
             {
+                var result = new InstallationResult();
+                TryRunScript(scriptPath, ref result, false, false);
                 installableInfo.Users.Remove(user);
             }
         }

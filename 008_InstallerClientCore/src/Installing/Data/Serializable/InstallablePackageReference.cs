@@ -38,7 +38,7 @@ namespace Installer.Client.Core.Installing.Data.Serializable
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HashCode.Combine(Data, InstallationSucceded, ParentId);
         }
     }
 }

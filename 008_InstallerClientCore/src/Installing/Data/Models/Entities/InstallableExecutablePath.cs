@@ -31,7 +31,7 @@ namespace Installer.Client.Core.Installing.Data.Models.Entities
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HashCode.Combine(Id, InstallableId, ApplicationName, ExecutablePath, IconPath, ShowInSettings, SortOrder);
         }
     }
 }

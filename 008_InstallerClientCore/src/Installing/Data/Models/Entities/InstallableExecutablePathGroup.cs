@@ -23,7 +23,7 @@ namespace Installer.Client.Core.Installing.Data.Models.Entities
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HashCode.Combine(Id, SortOrder);
         }
     }
 }

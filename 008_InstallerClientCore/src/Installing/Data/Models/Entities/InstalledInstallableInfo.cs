@@ -71,13 +71,9 @@ namespace Installer.Client.Core.Installing.Data.Models.Entities
         public override int GetHashCode()
         {
             HashCode hash = new HashCode();
-            hash.Add(_packages);
             hash.Add(Id);
             hash.Add(InstalledInstallableVersion);
             hash.Add(LastUpdateDate);
-            hash.Add(FileInfo);
-            hash.Add(Users);
-            hash.Add(Packages);
             return hash.ToHashCode();
         }
     }
