@@ -23,7 +23,7 @@ namespace EngineeringSoftwareCommon.Wpf.Identity.ViewModel
 
             OpenUserProfileCommand = new AsyncCommand(async () =>
             {
-                var proc = new Process();
+                using var proc = new Process();
 
                 proc.StartInfo.UseShellExecute = true;
                 proc.StartInfo.FileName = _authority;
