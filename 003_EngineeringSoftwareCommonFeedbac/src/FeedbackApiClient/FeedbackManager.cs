@@ -40,7 +40,10 @@ namespace EngineeringSoftwareCommon.Feedback.FeedbackApiClient
                 _fileSize = new FileInfo(newPath).Length;
                 blobClient.Upload(newPath, null, null, null, progressHandler, null, default, cancellationToken);
 
-                await SendFeedbackToApi(feedbackText, subjectText, sas.BlobName, _fileSize, GetMd5Hash(newPath), applicationName, cancellationToken);
+                if (!await SendFeedbackToApi(feedbackText, subjectText, sas.BlobName, _fileSize, GetMd5Hash(newPath), applicationName, cancellationToken))
+                {
+                    throw new InvalidOperationException("The feedback was not accepted.");
+                }
 
                 Console.WriteLine("Done");
 

@@ -71,7 +71,9 @@ namespace EngineeringSoftwareCommon.Feedback.Core.TicketReport
             {
                 foreach (var file in Directory.GetFiles(fullConfigFilePath, wildcards, SearchOption.AllDirectories))
                 {
-                    File.Copy(file, Path.Combine(reportTempPath, Path.GetFileName(file)), true);
+                    var targetPath = Path.Combine(reportTempPath, Path.GetRelativePath(fullConfigFilePath, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(targetPath));
+                    File.Copy(file, targetPath, true);
                 }
             }
         }
