@@ -43,7 +43,7 @@ namespace Installer.Client.SetFolderPermission
                 CreateNoWindow = true
             };
 
-            Process process = new Process
+            using Process process = new Process
             {
                 StartInfo = startInfo
             };

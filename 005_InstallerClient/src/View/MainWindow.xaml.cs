@@ -19,7 +19,7 @@ public partial class MainWindow : Window
     /// </summary>
     private void OpenInBrowser(object sender, RequestNavigateEventArgs e)
     {
-        Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
+        Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true })?.Dispose();
         e.Handled = true;
     }
 }

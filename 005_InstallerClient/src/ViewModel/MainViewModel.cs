@@ -1151,7 +1151,7 @@ public class MainViewModel : EngineeringSoftwareCommon.WpfStyles.Base.BaseViewMo
                 UseShellExecute = true,
                 FileName = _webLinks.NewsHyperlink
             };
-            Process.Start(url);
+            Process.Start(url)?.Dispose();
             return Task.CompletedTask;
         });
 
@@ -1162,7 +1162,7 @@ public class MainViewModel : EngineeringSoftwareCommon.WpfStyles.Base.BaseViewMo
                 UseShellExecute = true,
                 FileName = _webLinks.FaqHyperlink
             };
-            Process.Start(url);
+            Process.Start(url)?.Dispose();
             return Task.CompletedTask;
         });
 

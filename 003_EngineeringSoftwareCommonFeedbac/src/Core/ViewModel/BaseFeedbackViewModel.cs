@@ -22,7 +22,7 @@ namespace EngineeringSoftwareCommon.Feedback.Core.ViewModel
             OpenDisclaimerCommand = new AsyncCommand(() =>
             {
                 var target = new Uri(Resource.prompt_feedback_disclaimer_hyperlink);
-                Process.Start(new ProcessStartInfo(target.AbsoluteUri) { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo(target.AbsoluteUri) { UseShellExecute = true })?.Dispose();
                 return Task.CompletedTask;
             });
         }

@@ -39,7 +39,7 @@ public class PrivacyPopupViewModel : BasePopupViewModel
 		OpenDisclaimerCommand = new AsyncCommand(() =>
 		{
 			var uri = new Uri(Installer.i18n.Resources.info_privacy_analytics_condition_hyperlink);
-			Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
+			Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true })?.Dispose();
 
 			return Task.CompletedTask;
 		});
