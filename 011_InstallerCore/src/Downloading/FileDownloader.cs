@@ -70,8 +70,11 @@ namespace Installer.Core.Downloading
 
             if (contentLength == continueAtBytes)
             {
+                if (continueAtBytes > 0)
+                {
+                    File.Delete(destination);
+                }
                 continueAtBytes = 0;
-                File.Delete(destination);
             }
             BytesWritten = continueAtBytes;
         }
