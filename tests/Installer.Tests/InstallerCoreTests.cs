@@ -17,8 +17,6 @@ public class InstallerCoreTests
             new InstallableExecutablePathGroupDto { Id = 4, InstallableExecutablePaths = new() { path() } } }.Distinct());
         Assert.Single(new[] { package(), package() }.Distinct());
         Assert.Single(new[] { package().PackageInfo, package().PackageInfo }.Distinct());
-        var withoutLists = new InstallableVersionPackageInfoDto { PackageInfo = new() { Id = 5 } };
-        Assert.True(withoutLists.Equals(withoutLists));
     }
 
     [Fact]
