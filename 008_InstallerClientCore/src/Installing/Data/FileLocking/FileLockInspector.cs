@@ -11,15 +11,8 @@ namespace Installer.Client.Core.Installing.Data.FileLocking
         {
             foreach (var processId in processIds)
             {
-                try
-                {
-                    using var process = Process.GetProcessById(processId);
-                    await process.WaitForExitAsync();
-                }
-                catch (ArgumentException)
-                {
-                    // The process has already exited.
-                }
+                using var process = GetRunningProcess(processId);
+                await (process?.WaitForExitAsync() ?? Task.CompletedTask);
             }
         }
 
@@ -27,15 +20,21 @@ namespace Installer.Client.Core.Installing.Data.FileLocking
         {
             foreach (var processId in processIds)
             {
-                try
-                {
-                    using var process = Process.GetProcessById(processId);
-                    process.Kill();
-                }
-                catch (ArgumentException)
-                {
-                    // The process has already exited.
-                }
+                using var process = GetRunningProcess(processId);
+                process?.Kill();
+            }
+        }
+
+        private static Process? GetRunningProcess(int processId)
+        {
+            try
+            {
+                return Process.GetProcessById(processId);
+            }
+            catch (ArgumentException)
+            {
+                // The process has already exited.
+                return null;
             }
         }
 
