@@ -30,7 +30,7 @@ using Xunit;
 
 namespace Installer.Tests;
 
-// Needs the sign-in (5090) and installer server (5080) stand-ins. The objects are built as 005 App.ConfigureContainer
+// Needs the sign-in (5090) and installer server (5080) stand-ins. The objects are built as Installer.Client App.ConfigureContainer
 // binds them, with the values of its App.config and temp folders for the program's own ones.
 public sealed class InstallerEndToEndTests : SignInTestBase
 {
@@ -104,7 +104,7 @@ public sealed class InstallerEndToEndTests : SignInTestBase
         Assert.Equal(new[] { "https://example.com/news/1", "https://example.com/news/2" }, news.Select(x => x.Hyperlink.AbsoluteUri));
         Assert.Equal(new DateTime(2024, 1, 1).ToShortDateString(), news[0].DateTime);
 
-        // as 006 TaskBarContextMenuFactory maps them (its methods return WPF controls)
+        // as TaskBarContextMenuFactory maps them (its methods return WPF controls)
         var groups = _mapper.Map<List<InstallableExecutablePathGroup>>(await _download.GetInstallableExecutablePathGroupsAsync(default));
         var path = Assert.Single(Assert.Single(groups).InstallableExecutablePaths);
         Assert.Equal((100L, "PackageA/app.cmd"), (path.InstallableId, path.ExecutablePath));

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Installer.Tests;
 
-// Signs in to the sign-in stand-in (stubs/start.sh, 127.0.0.1:5090) with the settings of 005 App.config; the browser is an
+// Signs in to the sign-in stand-in (stubs/start.sh, 127.0.0.1:5090) with the settings of Installer.Client App.config; the browser is an
 // HttpClient following the authorize URL, as MainViewModel hands one in. Saved credentials go to a temp folder, the
 // credential stand-in's LocalApplicationData; classes that sign in share one collection so they never overlap.
 [Collection("SignIn")]
