@@ -10,7 +10,7 @@ namespace EngineeringSoftwareCommon.WpfStyles.Controls
         private static readonly DependencyProperty _filterCommandProperty = DependencyProperty.Register(nameof(FilterCommand), typeof(ICommand), typeof(FilterButton));
         private static readonly DependencyProperty _filterCommandParameterProperty = DependencyProperty.Register(nameof(FilterCommandParameter), typeof(object), typeof(FilterButton));
         private static readonly DependencyProperty _filterProperty = DependencyProperty.Register(nameof(Filter), typeof(bool), typeof(FilterButton));
-        private static readonly DependencyProperty _contentProperty = DependencyProperty.Register(nameof(Label), typeof(string), typeof(FilterButton));
+        private static readonly DependencyProperty _labelProperty = DependencyProperty.Register(nameof(Label), typeof(string), typeof(FilterButton));
 
         public FilterButton()
         {
@@ -19,10 +19,10 @@ namespace EngineeringSoftwareCommon.WpfStyles.Controls
 
         public string Label
         {
-            get => (string)GetValue(_contentProperty);
+            get => (string)GetValue(_labelProperty);
             set
             {
-                SetValue(_contentProperty, value);
+                SetValue(_labelProperty, value);
 
             }
         }

@@ -15,7 +15,7 @@ namespace EngineeringSoftwareCommon.WpfStyles.Converter
             // The parameter is a plain multiplier parsed in the current culture: 400 with "0.25"
             // gives 100, and with "25" gives 10000. Input that is not a double, or text that does
             // not parse, returns value unchanged.
-            if (value is double controlSize && parameter is string percentage && double.TryParse(percentage, out double parameterValue))
+            if (value is double controlSize && parameter is string factor && double.TryParse(factor, out double parameterValue))
             {
                 return controlSize * parameterValue;
             }

@@ -34,14 +34,14 @@ namespace EngineeringSoftwareCommon.WpfStyles.Resources
             // constructor fails with it.
             _dictionary = new Dictionary<string, BitmapSource>
             {
-                { StatusImagePaths.Alert, (BitmapSource)CreateImageSource(File.ReadAllBytes(StatusImagePaths.Alert)) },
-                { StatusImagePaths.Check, (BitmapSource)CreateImageSource(File.ReadAllBytes(StatusImagePaths.Check)) },
-                { StatusImagePaths.Error, (BitmapSource)CreateImageSource(File.ReadAllBytes(StatusImagePaths.Error)) },
-                { StatusImagePaths.Update, (BitmapSource)CreateImageSource(File.ReadAllBytes(StatusImagePaths.Update)) },
-                { StatusImagePaths.NewUpdate, (BitmapSource)CreateImageSource(File.ReadAllBytes(StatusImagePaths.NewUpdate)) },
-                { StatusImagePaths.UserSmall, (BitmapSource)CreateImageSource(File.ReadAllBytes(StatusImagePaths.UserSmall)) },
-                { StatusImagePaths.UserMedium, (BitmapSource)CreateImageSource(File.ReadAllBytes(StatusImagePaths.UserMedium)) },
-                { StatusImagePaths.LoadingIndicator, (BitmapSource)CreateImageSource(File.ReadAllBytes(StatusImagePaths.LoadingIndicator)) },
+                { StatusImagePaths.Alert, CreateImageSource(File.ReadAllBytes(StatusImagePaths.Alert)) },
+                { StatusImagePaths.Check, CreateImageSource(File.ReadAllBytes(StatusImagePaths.Check)) },
+                { StatusImagePaths.Error, CreateImageSource(File.ReadAllBytes(StatusImagePaths.Error)) },
+                { StatusImagePaths.Update, CreateImageSource(File.ReadAllBytes(StatusImagePaths.Update)) },
+                { StatusImagePaths.NewUpdate, CreateImageSource(File.ReadAllBytes(StatusImagePaths.NewUpdate)) },
+                { StatusImagePaths.UserSmall, CreateImageSource(File.ReadAllBytes(StatusImagePaths.UserSmall)) },
+                { StatusImagePaths.UserMedium, CreateImageSource(File.ReadAllBytes(StatusImagePaths.UserMedium)) },
+                { StatusImagePaths.LoadingIndicator, CreateImageSource(File.ReadAllBytes(StatusImagePaths.LoadingIndicator)) },
                 { StatusImagePaths.Uac, GetUACIcon() }
             };
         }

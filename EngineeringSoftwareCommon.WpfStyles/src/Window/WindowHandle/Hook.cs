@@ -21,13 +21,13 @@ namespace EngineeringSoftwareCommon.WpfStyles.Window.WindowHandle
 
         public double MaxHeight { get; set; }
 
-        private const int WMGetWinMaxInfo = 0x24;
+        private const int WMGetMinMaxInfo = 0x24;
 
         private const uint MonitorDefaultToNearest = 0x00000002;
 
         public IntPtr GetWinMaxInfo(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            if (msg == WMGetWinMaxInfo)
+            if (msg == WMGetMinMaxInfo)
             {
                 MinMaxInfo minMaxInfo = (MinMaxInfo)Marshal.PtrToStructure(lParam, typeof(MinMaxInfo));
                 IntPtr monitor = NativeMethods.MonitorFromWindow(hwnd, MonitorDefaultToNearest);
