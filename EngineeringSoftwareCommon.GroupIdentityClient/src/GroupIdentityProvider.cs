@@ -223,7 +223,7 @@ public class GroupIdentityProvider : IDisposable, IAccessTokenProvider
         }
 
         _logger.Error(
-            $"Invalid token at RefreshTokenAsync {refreshResult.Error} {refreshResult?.ErrorDescription ?? string.Empty}. Refresh token might be invalid."); ;
+            $"Invalid token at RefreshTokenAsync {refreshResult.Error} {refreshResult?.ErrorDescription ?? string.Empty}. Refresh token might be invalid.");
         _ = DeleteToken();
         return false;
     }

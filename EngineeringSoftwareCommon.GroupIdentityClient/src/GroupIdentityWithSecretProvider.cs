@@ -22,15 +22,13 @@ namespace EngineeringSoftwareCommon.GroupIdentityClient
             var requestTokenJson = File.ReadAllText(accessTokenFile);
             var requestToken = JsonSerializer.Deserialize<RequestToken>(requestTokenJson);
 
-            var clientCredentials = new ClientCredentialsTokenRequest
+            _clientCredentials = new ClientCredentialsTokenRequest
             {                
                 Address = requestToken.Address,
                 ClientId = requestToken.ClientId,
                 ClientSecret = requestToken.ClientSecret,
                 Scope = requestToken.Scope
             };
-
-            _clientCredentials = clientCredentials;
         }
 
         public GroupIdentityWithSecretProvider(ClientCredentialsTokenRequest clientCredentials)

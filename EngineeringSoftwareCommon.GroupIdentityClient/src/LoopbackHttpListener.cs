@@ -48,7 +48,7 @@ public class LoopbackHttpListener : IAsyncDisposable
         await _host.StartAsync(cancellationToken);
     }
 
-    public async Task<string> WaitForCallbackAsync(CancellationToken cancellationToken, int timeoutInSeconds = 300)
+    public async Task<string> WaitForCallbackAsync(CancellationToken cancellationToken, int timeoutInSeconds = DefaultTimeout)
     {
         using var registration = cancellationToken.Register(() => _source.TrySetCanceled());
         var task = await Task.WhenAny(Task.Delay(timeoutInSeconds * 1000, cancellationToken), _source.Task);
