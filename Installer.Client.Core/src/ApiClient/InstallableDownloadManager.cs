@@ -191,10 +191,9 @@ public class InstallableDownloadManager
 
     private static DateTime RoundUp(DateTime date)
     {
-        date = date.Ticks % TimeSpan.TicksPerSecond == 0 ?
+        return date.Ticks % TimeSpan.TicksPerSecond == 0 ?
             date :
             date.AddTicks(-date.Ticks % TimeSpan.TicksPerSecond).AddSeconds(1);
-        return date;
     }
 
     private static string GetMd5Hash(string filePath)

@@ -238,8 +238,7 @@ public class InstallationManager
 
     public async Task<InstallationInfo?> GetInstallationInfoWithoutTrackingAsync()
     {
-        var result = await _installationDbContext.InstallationInfo.AsNoTracking().FirstOrDefaultAsync();
-        return result;
+        return await _installationDbContext.InstallationInfo.AsNoTracking().FirstOrDefaultAsync();
     }
 
     public void ClearDbCache()
@@ -797,13 +796,13 @@ public class InstallationManager
 
             if (File.Exists(redirectFilePath))
             {
-                string encodingErrorMessage = File.ReadAllText(redirectFilePath);
+                string errorMessage = File.ReadAllText(redirectFilePath);
                 File.Delete(redirectFilePath);
 
-                if (!string.IsNullOrEmpty(encodingErrorMessage))
+                if (!string.IsNullOrEmpty(errorMessage))
                 {
-                    _logger.Warn(encodingErrorMessage);
-                    result.Message = encodingErrorMessage;
+                    _logger.Warn(errorMessage);
+                    result.Message = errorMessage;
                     result.InstallationState = InstallationState.ExecutingScriptError;
                     return false;
                 }

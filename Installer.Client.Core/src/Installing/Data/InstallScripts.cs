@@ -52,22 +52,22 @@ namespace Installer.Client.Core.Installing.Data
             bool saveInDb)
         {
             string file = Installing.Data.InstallScripts.Get(scriptTypes);
-            string report = Path.Combine(installDir, file);
-            string reportTarget = Path.Combine(destination, file);
-            if (File.Exists(report))
+            string scriptPath = Path.Combine(installDir, file);
+            string scriptTargetPath = Path.Combine(destination, file);
+            if (File.Exists(scriptPath))
             {
-                File.Move(report, reportTarget, overwrite);
-                FileSecurity fileSecurity = new FileInfo(reportTarget).GetAccessControl();
+                File.Move(scriptPath, scriptTargetPath, overwrite);
+                FileSecurity fileSecurity = new FileInfo(scriptTargetPath).GetAccessControl();
                 fileSecurity.SetAccessRuleProtection(false, false);
-                new FileInfo(reportTarget).SetAccessControl(fileSecurity);
+                new FileInfo(scriptTargetPath).SetAccessControl(fileSecurity);
 
                 if (saveInDb)
                 {
                     fileDataList.Add(new FileData
                     {
-                        Path = Path.GetRelativePath(installDir, new DirectoryInfo(reportTarget).FullName.TrimEnd('\\')),
+                        Path = Path.GetRelativePath(installDir, new DirectoryInfo(scriptTargetPath).FullName.TrimEnd('\\')),
                         Version = versionIndex,
-                        LastWriteTimeUtc = new FileInfo(reportTarget).LastWriteTimeUtc.ToString()
+                        LastWriteTimeUtc = new FileInfo(scriptTargetPath).LastWriteTimeUtc.ToString()
                     });
                 }
             }

@@ -42,7 +42,7 @@ public class InstallableVersionPackageViewModel : BaseViewModel
     private InstallationStatus _installationStatus;
     private int _totalCount;
     private List<InstallableVersionPackageViewModel> _children;
-    private bool _installationInProgress;
+    private bool _showPackageDescription;
     private Collection<Control> _menuItems;
     private string _installationPath;
 
@@ -138,10 +138,10 @@ public class InstallableVersionPackageViewModel : BaseViewModel
 
     public bool ShowPackageDescription
     {
-        get { return _installationInProgress; }
+        get { return _showPackageDescription; }
         set
         {
-            _installationInProgress = value;
+            _showPackageDescription = value;
             OnPropertyChanged();
         }
     }

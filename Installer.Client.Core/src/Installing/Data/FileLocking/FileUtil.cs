@@ -29,9 +29,9 @@ public static class FileUtil
 
         try
         {
+            var pnProcInfoNeeded = 0u;
+            uint lpdwRebootReasons = RebootReasonNone;
             var pnProcInfo = 0u;
-            var lpdwRebootReasons = 0u;
-            var processInfo = 0u;
             var resources = new[] { path };
 
             res = NativeMethods.RegisterResources(
@@ -48,29 +48,29 @@ public static class FileUtil
 
             res = NativeMethods.GetList(
                 sessionHandle,
-                out pnProcInfo,
-                ref processInfo,
+                out pnProcInfoNeeded,
+                ref pnProcInfo,
                 null,
                 ref lpdwRebootReasons);
 
             if (res == 234)
             {
-                var processInfos = new ProcessInfo[pnProcInfo];
+                var processInfos = new ProcessInfo[pnProcInfoNeeded];
 
-                processInfo = pnProcInfo;
+                pnProcInfo = pnProcInfoNeeded;
                 res = NativeMethods.GetList(
                     sessionHandle,
-                    out pnProcInfo,
-                    ref processInfo,
+                    out pnProcInfoNeeded,
+                    ref pnProcInfo,
                     processInfos,
                     ref lpdwRebootReasons);
                 if (res == 0)
                 {
-                    processes = new List<Process>((int)processInfo);
+                    processes = new List<Process>((int)pnProcInfo);
 
                     // Enumerate all of the results and add them to the 
                     // list to be returned
-                    for (var i = 0; i < processInfo; i++)
+                    for (var i = 0; i < pnProcInfo; i++)
                         try
                         {
                             processes.Add(Process.GetProcessById(processInfos[i].Process.DwProcessId));
