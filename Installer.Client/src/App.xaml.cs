@@ -70,7 +70,7 @@ public partial class App : Application, IDisposable
     private StandardKernel _container;
     private bool _disposedValue;
 
-    public ResourceDictionary ThemeDictionary => (ResourceDictionary)Resources.MergedDictionaries[0];
+    public ResourceDictionary ThemeDictionary => Resources.MergedDictionaries[0];
     
     public void Dispose()
     {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Controls;
-using System.Windows.Media;
 using Installer.Client.Core.ViewModel.Installation;
 using Installer.Client.StateMachine;
 using Installer.i18n;
@@ -71,7 +70,7 @@ namespace Installer.Client.Extensions
             model.ShowPackageDescription = false;
             model.InstallInfo = message;
             model.InstallInfoFontWeight = "Bold";
-            model.StatusImageSource = (ImageSource)model.StaticImages[StatusImagePaths.Alert];
+            model.StatusImageSource = model.StaticImages[StatusImagePaths.Alert];
             model.InstallationStatus = InstallationStatus.SetupInterrupted;
             model.ShowProgress = false;
         }
@@ -100,7 +99,7 @@ namespace Installer.Client.Extensions
         public static void DisplayUpdateAvailable(this InstallableVersionPackageViewModel model)
         {
             model.ShowPackageDescription = false;
-            model.StatusImageSource = (ImageSource)model.StaticImages[StatusImagePaths.Update];
+            model.StatusImageSource = model.StaticImages[StatusImagePaths.Update];
             model.InstallInfo = Resources.info_update_available;
             model.InstallInfoFontWeight = "Bold";
             model.ShowProgress = false;
@@ -118,7 +117,7 @@ namespace Installer.Client.Extensions
         /// <param name="model">The model.</param>
         public static void DisplaySetupInterrupted(this InstallableVersionPackageViewModel model)
         {
-            model.StatusImageSource = (ImageSource)model.StaticImages[StatusImagePaths.Alert];
+            model.StatusImageSource = model.StaticImages[StatusImagePaths.Alert];
             model.InstallInfo = Resources.info_setup_interrupted;
             model.InstallInfoFontWeight = "Bold";
             model.InstallUpdateButtonName = Resources.button_continue;

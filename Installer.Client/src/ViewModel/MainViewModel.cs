@@ -1146,23 +1146,23 @@ public class MainViewModel : EngineeringSoftwareCommon.WpfStyles.Base.BaseViewMo
 
         OpenNewsHyperlinkCommand = new AsyncCommand(() =>
         {
-            var url = new ProcessStartInfo
+            var startInfo = new ProcessStartInfo
             {
                 UseShellExecute = true,
                 FileName = _webLinks.NewsHyperlink
             };
-            Process.Start(url)?.Dispose();
+            Process.Start(startInfo)?.Dispose();
             return Task.CompletedTask;
         });
 
         OpenFaqHyperlinkCommand = new AsyncCommand(() =>
         {
-            var url = new ProcessStartInfo
+            var startInfo = new ProcessStartInfo
             {
                 UseShellExecute = true,
                 FileName = _webLinks.FaqHyperlink
             };
-            Process.Start(url)?.Dispose();
+            Process.Start(startInfo)?.Dispose();
             return Task.CompletedTask;
         });
 

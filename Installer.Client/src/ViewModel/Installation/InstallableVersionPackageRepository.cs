@@ -10,7 +10,6 @@ using Installer.Client.Core.Installing.Data.Result;
 using Installer.Client.Core.Installing.Data.FileLocking;
 using Installer.Client.Core.Installing.Data.Models.Entities;
 using System.IO;
-using System.Windows.Media;
 using Installer.i18n;
 using Installer.Client.Core;
 using Installer.Client.Core.ProgressReporting;
@@ -338,14 +337,12 @@ namespace Installer.Client.ViewModel.Installation
                 var versions = deltas.FirstOrDefault(c => c.Key == x.Id)?.ToList();
                 return versions ?? new List<InstallableVersionInfo>();
             }).ToList();
-            var DTO = new InstallableVersionPackageDto
+            return new InstallableVersionPackageDto
             {
                 PackageInfo = package.PackageInfo,
                 InstallableDeltaVersions = infos,
                 Children = package?.Children?.Select(x => AddDeltasForPackageRecursively(x, deltas)).ToList()
             };
-
-            return DTO;
         }
 
         private IEnumerable<InstallableVersionPackageViewModel> CreatePackages(IEnumerable<InstalledPackage> installedPackages, 
@@ -435,11 +432,11 @@ namespace Installer.Client.ViewModel.Installation
                 yield break;
             }
             var installedPackages = await _installationService.GetInstalledPackagesAsync();
-            var installedIds = installedPackages?.Where(x => x.HasSucceded && x.InstalledInstallables != null).SelectMany(x => x.InstalledInstallables).Distinct().ToList() ?? new();
+            var installedInstallables = installedPackages?.Where(x => x.HasSucceded && x.InstalledInstallables != null).SelectMany(x => x.InstalledInstallables).Distinct().ToList() ?? new();
             var deltas = new List<IGrouping<long, InstallableVersionInfo>>();
-            foreach (var installedId in installedIds)
+            foreach (var installedInstallable in installedInstallables)
             {
-                var packageVersions = await _downloadService.GetLatestInstallableVersionsAsync(installedId.Id, installedId.LastUpdateDate, cancellationToken);
+                var packageVersions = await _downloadService.GetLatestInstallableVersionsAsync(installedInstallable.Id, installedInstallable.LastUpdateDate, cancellationToken);
                 deltas.AddRange(packageVersions is not null && packageVersions.Any() ? packageVersions.GroupBy(x => x.Id) : new List<InstallableVersionInfo>().GroupBy(x => x.Id));
             }
             foreach (var package in packages.Where(x => x.PackageInfo.Type == PackageType.Category).ToList())
@@ -715,8 +712,7 @@ namespace Installer.Client.ViewModel.Installation
 
                     await Task.Run(async () =>
                     {
-                        var result = await _installationService.InstallInstallableVersionAsync(packageInfo, version, version.IsFull, tempDownloadPath, reportingAction);
-                        installResult = result;
+                        installResult = await _installationService.InstallInstallableVersionAsync(packageInfo, version, version.IsFull, tempDownloadPath, reportingAction);
                         installed = installResult.InstallationState == InstallationState.Success;
                     }, cancellationToken);
                 }
@@ -807,7 +803,7 @@ namespace Installer.Client.ViewModel.Installation
                     {
                         CurrentPackage.InstallInfo = Resources.info_download_interrupted;
                         CurrentPackage.InstallInfoFontWeight = "Bold";
-                        CurrentPackage.StatusImageSource = (ImageSource)_staticImages[StatusImagePaths.Alert];
+                        CurrentPackage.StatusImageSource = _staticImages[StatusImagePaths.Alert];
                         CurrentPackage.InstallUpdateButtonName = Resources.button_continue;
                         CurrentPackage.DownloadedBytes = downloadedBytes;
                     }

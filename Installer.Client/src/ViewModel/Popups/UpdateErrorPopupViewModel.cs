@@ -30,15 +30,15 @@ public class UpdateErrorPopupViewModel : BasePopupViewModel
 		});
 	}
 
-	private InstallerTriggers? _acceptButtonStateTrigger;
+	private InstallerTriggers? _closeAppTrigger;
 	private WeblinkCollection _webLinks;
 
 	public InstallerTriggers? CloseAppTrigger
 	{
-		get => _acceptButtonStateTrigger;
+		get => _closeAppTrigger;
 		set
 		{
-			_acceptButtonStateTrigger = value;
+			_closeAppTrigger = value;
 			OnPropertyChanged(nameof(CloseAppTrigger));
 		}
 	}
@@ -46,9 +46,9 @@ public class UpdateErrorPopupViewModel : BasePopupViewModel
 	public ICommand CloseApplicationCommand { get; set; }
 	public ICommand OpenUpdateLinkCommand { get; set; }
 
-	public void ShowPopup(InstallerTriggers? acceptButtonStateTrigger)
+	public void ShowPopup(InstallerTriggers? closeAppTrigger)
 	{
-		CloseAppTrigger = acceptButtonStateTrigger;
+		CloseAppTrigger = closeAppTrigger;
 		PopupDisplayed = true;
 	}
 }
